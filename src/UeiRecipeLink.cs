@@ -26,3 +26,11 @@ internal sealed class UeiRecipeLink
         }
     }
 }
+
+internal enum UeiRecipeRelation
+{
+    /// <summary>The recipe makes the entry.</summary>
+    Makes,
+    /// <summary>The recipe uses the entry as an ingredient.</summary>
+    Uses
+}
