@@ -15,7 +15,15 @@ namespace UnityEngine
     {
         private bool _destroyed;
 
-        public string name { get; set; } = string.Empty;
+        private string _name = string.Empty;
+
+        /// <summary>A component has the name of its GameObject.</summary>
+        public string name
+        {
+            get => this is Component component && component.gameObject is GameObject owner ? owner._name : _name;
+            set => _name = value;
+        }
+
         public HideFlags hideFlags { get; set; }
 
         /// <summary>A destroyed object compares equal to null, as in Unity.</summary>
@@ -68,7 +76,10 @@ namespace UnityEngine
         internal static readonly List<GameObject> All = new List<GameObject>();
         internal readonly List<Component> Components = new List<Component>();
         private bool _activeSelf = true;
-        internal bool IsAsset;
+
+        /// <summary>Stand-in only: an asset (a registered resource or a host's prefab), not an object
+        /// of the scene: it is not updated and not listed.</summary>
+        public bool IsAsset { get; set; }
 
         public GameObject() : this("New Game Object") { }
 
