@@ -292,14 +292,9 @@ internal sealed class UeiPanel
 
     private void ToggleCheats()
     {
-        if (_cheatSwitch)
-        {
-            _cheatSwitch = false;
-            return;
-        }
-        _cheatSwitch = true;
-        // The switch stays off in a session that does not allow cheats.
-        if (!CheatEnabled())
+        // The switch follows what is shown, and stays off in a session that does not allow cheats.
+        _cheatSwitch = !CheatEnabled();
+        if (_cheatSwitch && !CheatEnabled())
         {
             _cheatSwitch = false;
             Report(UeiI18n.T("status.cheatDenied"));

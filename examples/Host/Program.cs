@@ -35,7 +35,8 @@ public static class Program
         }
     }
 
-    private static void Run(string action, string argument)
+    /// <summary>Runs one action of a user, as read from a line.</summary>
+    public static void Run(string action, string argument)
     {
         switch (action)
         {
