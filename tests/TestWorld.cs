@@ -67,7 +67,7 @@ internal static class TestWorld
     }
 
     internal static GameObject Ui(string name) =>
-        PlayerLoop.Roots.SelectMany(root => root.GetComponentsInChildren<Transform>()).First(t => t.name == name).gameObject;
+        PlayerLoop.Roots.SelectMany(root => root.GetComponentsInChildren<Transform>(true)).First(t => t.name == name).gameObject;
 
     internal static string Text(string name) => Ui(name).GetComponentInChildren<TMPro.TMP_Text>().text;
 

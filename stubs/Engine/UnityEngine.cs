@@ -472,7 +472,9 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Input.Advance();
             Behaviours.RemoveAll(b => b == null);
-            foreach (MonoBehaviour behaviour in Behaviours.ToArray())
+            // The event system goes first, as in Unity, so what the pointer and keys did is handled
+            // before the other updates.
+            foreach (MonoBehaviour behaviour in Behaviours.OrderBy(b => b is EventSystems.EventSystem ? 0 : 1).ToArray())
             {
                 if (behaviour == null || !behaviour.isActiveAndEnabled || behaviour.transform.root.gameObject.IsAsset)
                 {

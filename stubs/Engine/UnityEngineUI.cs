@@ -232,6 +232,10 @@ namespace UnityEngine.EventSystems
                     _pressed[button] = null;
                 }
             }
+            if (currentSelectedGameObject != null)
+            {
+                currentSelectedGameObject.GetComponent<Selectable>()?.OnUpdateSelected();
+            }
         }
     }
 }
@@ -259,6 +263,7 @@ namespace UnityEngine.UI
 
         internal virtual void OnSelected() { }
         internal virtual void OnDeselected() { }
+        internal virtual void OnUpdateSelected() { }
     }
 
     public sealed class Button : Selectable, IPointerClickHandler
@@ -290,7 +295,7 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    /// <summary>While selected it has focus and takes the typed text (Input.inputString, '\b'
+    /// <summary>While selected it has focus and takes the typed text from the event system (Input.inputString, '\b'
     /// erases).</summary>
     public sealed class TMP_InputField : Selectable
     {
@@ -333,7 +338,7 @@ namespace TMPro
         internal override void OnSelected() => isFocused = true;
         internal override void OnDeselected() => isFocused = false;
 
-        private void Update()
+        internal override void OnUpdateSelected()
         {
             if (!isFocused || string.IsNullOrEmpty(Input.inputString))
             {
