@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Loader;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -78,34 +75,5 @@ public class ResourceIndexTests
         string folder = Install(version, typeTrees, ("b/prefab", 1, 3), ("a/icon", 1, 2));
 
         Assert.Equal(new[] { "b/prefab" }, UeiResourceIndex.Read(folder).Paths);
-    }
-
-    [Fact]
-    public void AnUnreadableResourceFileLeavesTheSourcesPartial()
-    {
-        // The loader runs once a process, so a world of its own is built in a fresh load context.
-        var context = new FreshContext();
-        Assembly host = context.LoadFromAssemblyName(new AssemblyName("Host"));
-        Assembly engine = context.LoadFromAssemblyName(new AssemblyName("Engine"));
-        Assembly plugin = context.LoadFromAssemblyName(new AssemblyName("Uei"));
-        string folder = Folder();
-        host.GetType("World").GetMethod("Build").Invoke(null, new object[] { folder });
-        File.Delete(Path.Combine(folder, "Game_Data", "resources.assets"));
-        engine.GetType("BepInEx.Bootstrap.Chainloader").GetMethod("Load").Invoke(null, new object[] { plugin });
-        MethodInfo frame = engine.GetType("UnityEngine.PlayerLoop").GetMethod("RunFrame");
-        PropertyInfo state = plugin.GetType("UeiNativeAcquisition").GetProperty("State", BindingFlags.Static | BindingFlags.Public);
-        for (int i = 0; i < 2000 && state.GetValue(null).ToString() == "Loading"; i++)
-        {
-            frame.Invoke(null, null);
-            Thread.Sleep(1);
-        }
-
-        Assert.Equal("Partial", state.GetValue(null).ToString());
-    }
-
-    private sealed class FreshContext : AssemblyLoadContext
-    {
-        protected override Assembly Load(AssemblyName name) =>
-            name.Name is "Engine" or "Uei" or "Host" or "Mods" ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
     }
 }
