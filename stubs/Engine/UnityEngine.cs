@@ -184,6 +184,8 @@ namespace UnityEngine
                 {
                     behaviour.Send("OnDisable");
                 }
+                // The children were disabled with it; they must not be disabled again below.
+                _activeSelf = false;
             }
             foreach (Transform child in transform.Children.ToArray())
             {
