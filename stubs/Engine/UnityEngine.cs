@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -48,7 +48,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
         public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void OnDestroyed() => _destroyed = true;
@@ -81,8 +80,6 @@ namespace UnityEngine
         /// of the scene: it is not updated and not listed.</summary>
         public bool IsAsset { get; set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -98,7 +95,6 @@ namespace UnityEngine
         public int layer { get; set; }
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public GameObject gameObject => this;
 
         public void SetActive(bool value)
         {
@@ -160,7 +156,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => Components.OfType<T>().FirstOrDefault();
-        public Component GetComponent(Type type) => Components.FirstOrDefault(type.IsInstanceOfType);
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => transform.GetComponentInParent<T>();
 
@@ -345,12 +340,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetAsLastSibling()
-        {
-            ParentBacking?.Children.Remove(this);
-            ParentBacking?.Children.Add(this);
-        }
-
         public Transform Find(string childName) => Children.FirstOrDefault(c => c.gameObject.name == childName);
 
         public new T GetComponentInChildren<T>(bool includeInactive)
@@ -471,7 +460,6 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.unscaledTime += Time.deltaTime;
-            Time.time += Time.deltaTime;
             Input.Advance();
             Behaviours.RemoveAll(b => b == null);
             // The event system goes first, as in Unity, so what the pointer and keys did is handled
@@ -512,7 +500,6 @@ namespace UnityEngine
     {
         public static int frameCount { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float time { get; internal set; }
         public static float deltaTime { get; set; } = 1f / 60f;
     }
 
@@ -542,9 +529,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => Up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         /// <summary>Stand-in only: holds or releases a key from the next frame on.</summary>
         public static void SetKey(KeyCode key, bool held)
@@ -664,10 +648,8 @@ namespace UnityEngine
         public int height { get; }
         public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        public bool isReadable => _pixels != null;
 
         public void SetPixels(Color[] colors) => _pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
@@ -699,9 +681,6 @@ namespace UnityEngine
             name = source.name;
             color = source.color;
         }
-
-        /// <summary>Stand-in only: a named material.</summary>
-        public Material(string name) => this.name = name;
 
         public Color color { get; set; } = Color.white;
     }
@@ -745,7 +724,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 one => new Vector2(1f, 1f);
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
@@ -803,8 +781,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
     }
 
     public struct Rect
@@ -813,8 +789,6 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-        public float xMin => x;
-        public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
@@ -853,7 +827,6 @@ namespace UnityEngine.Events
         private readonly List<Action> _listeners = new List<Action>();
 
         public void AddListener(Action listener) => _listeners.Add(listener);
-        public void RemoveAllListeners() => _listeners.Clear();
 
         public void Invoke()
         {

@@ -149,13 +149,6 @@ namespace UnityEngine.EventSystems
             selected?.GetComponent<Selectable>()?.OnSelected();
         }
 
-        public bool IsPointerOverGameObject()
-        {
-            var hits = new List<RaycastResult>();
-            RaycastAll(new PointerEventData(this) { position = Input.mousePosition }, hits);
-            return hits.Count > 0;
-        }
-
         /// <summary>Graphics under the pointer on canvases with a raycaster, topmost first.</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
@@ -284,7 +277,7 @@ namespace TMPro
 {
     using UnityEngine;
 
-    public enum TextAlignmentOptions { TopLeft, Top, Left, Center, MidlineLeft }
+    public enum TextAlignmentOptions { TopLeft, Center }
 
     public class TMP_Text : Graphic
     {
