@@ -106,7 +106,13 @@ internal sealed class UeiPanel
         _canvas.SetActive(false);
     }
 
-    internal bool IsPointerOver { get; private set; }
+    /// <summary>
+    /// Read from the pointer on every call, so the input filter never lags a frame behind.
+    /// </summary>
+    internal bool IsPointerOver
+    {
+        get { return _canvas.activeSelf && RectTransformUtility.RectangleContainsScreenPoint(_window, Input.mousePosition, null); }
+    }
 
     internal bool IsTextInputFocused
     {
@@ -166,7 +172,6 @@ internal sealed class UeiPanel
             _canvas.SetActive(!_canvas.activeSelf);
             ReleaseTextInputFocus();
         }
-        IsPointerOver = _canvas.activeSelf && RectTransformUtility.RectangleContainsScreenPoint(_window, Input.mousePosition, null);
         if (!_canvas.activeSelf)
         {
             return;

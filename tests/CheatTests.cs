@@ -30,6 +30,11 @@ public class CheatTests
         TestWorld.Do("key F2\nclick Cheats\nclick Category.Entity\nclick Tile.0\nmouse 200 300");
         GameObject ghost = PlayerLoop.Roots.Single(r => r.name == "UEI.EntityGhost");
         Assert.True(ghost.activeSelf);
+        // Faded, and fainter where the entity can't be placed: over the panel.
+        Assert.Equal(0.45f, ghost.GetComponentInChildren<SpriteRenderer>().color.a, 3);
+        TestWorld.Do("point Tile.0");
+        Assert.Equal(0.2f, ghost.GetComponentInChildren<SpriteRenderer>().color.a, 3);
+        TestWorld.Do("mouse 200 300");
         Vector3 point = Camera.main.ScreenToWorldPoint(new Vector3(200f, 300f, 0f));
         Assert.Equal(point, ghost.transform.position);
 
@@ -121,5 +126,17 @@ public class CheatTests
 
         Assert.Equal(UeiPanel.CheatActionResult.Rejected, result);
         Assert.Empty(Together.Commands.Sent);
+    }
+
+    [Fact]
+    public void EachSessionGivesAndPlacesByItsOwnRoute()
+    {
+        Assert.Equal(UeiGiveRoute.LocalOrative, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Server, false, true));
+        Assert.Equal(UeiGiveRoute.ServerCommand, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Server, true, true));
+        Assert.Equal(UeiGiveRoute.Unavailable, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Offline, false, false));
+        Assert.Equal(UeiGiveRoute.Unavailable, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Unknown, true, true));
+        Assert.Equal(UeiGiveRoute.ServerCommand, UeiCheatPolicy.WorldRoute(TogetherNetworkState.Client));
+        Assert.True(UeiCheatPolicy.HasTogetherAccess(TogetherNetworkState.NotInstalled, null, null));
+        Assert.False(UeiCheatPolicy.HasTogetherAccess(TogetherNetworkState.Server, true, null));
     }
 }
