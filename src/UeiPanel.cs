@@ -44,8 +44,8 @@ internal sealed class UeiPanel
     private int _page;
     private int _pageCount = 1;
     private int _categoryRevision = -1;
-    private string _gridStamp = string.Empty;
-    private string _detailsStamp = string.Empty;
+    private (int, int, string, string, int, int) _gridStamp;
+    private (string, int) _detailsStamp;
     private UeiEntry _selected;
 
     internal UeiPanel(Transform owner, KeyCode toggleKey, Action<UeiEntry> placeEntity)
@@ -191,18 +191,25 @@ internal sealed class UeiPanel
             BuildCategories();
         }
         BindTiles(entries);
-        string detailsStamp = (_selected == null ? string.Empty : _selected.EntryKey) + "|" + UeiNativeAcquisition.Revision;
+        (string, int) detailsStamp = (_selected == null ? null : _selected.EntryKey, UeiNativeAcquisition.Revision);
         if (detailsStamp != _detailsStamp)
         {
             _detailsStamp = detailsStamp;
             ShowDetails();
         }
+        // The player may see or make a recipe while its link is shown; the label follows only then.
         foreach (KeyValuePair<UeiRecipeLink, TextMeshProUGUI> pair in _recipeLinks)
         {
             Recipe recipe = pair.Key.Recipe;
-            pair.Key.Visible = recipe != null && recipe.discovered;
-            pair.Key.HasMadeBefore = recipe != null && recipe.madeBefore;
-            pair.Value.gameObject.SetActive(pair.Key.Visible);
+            bool visible = recipe != null && recipe.discovered;
+            bool made = recipe != null && recipe.madeBefore;
+            if (visible == pair.Key.Visible && made == pair.Key.HasMadeBefore)
+            {
+                continue;
+            }
+            pair.Key.Visible = visible;
+            pair.Key.HasMadeBefore = made;
+            pair.Value.gameObject.SetActive(visible);
             pair.Value.text = RecipeText(pair.Key);
         }
     }
@@ -241,8 +248,8 @@ internal sealed class UeiPanel
     {
         _pageCount = Math.Max(1, (entries.Count + _tiles.Count - 1) / _tiles.Count);
         _page = Math.Min(_page, _pageCount - 1);
-        string stamp = UeiCatalog.Revision + "|" + UeiFavorites.Revision + "|" + _category + "|" + _search.text + "|" +
-            _page + "|" + UeiNativeAcquisition.Revision;
+        (int, int, string, string, int, int) stamp = (UeiCatalog.Revision, UeiFavorites.Revision, _category, _search.text,
+            _page, UeiNativeAcquisition.Revision);
         if (stamp == _gridStamp)
         {
             return;
@@ -383,7 +390,9 @@ internal sealed class UeiPanel
                 RecipeIndex = recipeIndex,
                 Relation = makes ? UeiRecipeRelation.Makes : UeiRecipeRelation.Uses
             };
-            TextMeshProUGUI label = Label("Recipe." + _recipeLinks.Count, _details, 0f, y, 470f, 24f, string.Empty);
+            TextMeshProUGUI label = Label("Recipe." + _recipeLinks.Count, _details, 0f, y, 470f, 24f, RecipeText(link));
+            // Hidden until the tick finds the recipe seen.
+            label.gameObject.SetActive(false);
             _detailObjects.Add(label.gameObject);
             _recipeLinks.Add(new KeyValuePair<UeiRecipeLink, TextMeshProUGUI>(link, label));
             y += 26f;
