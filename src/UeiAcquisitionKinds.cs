@@ -11,6 +11,10 @@ internal enum UeiAcquisitionRouteKind
     FilledContainer
 }
 
+/// <summary>
+/// How far the game's acquisition routes are read: Partial when a resource file or the registry
+/// could not be read, Unavailable when the resource index itself could not.
+/// </summary>
 internal enum UeiAcquisitionLoadState
 {
     Loading,

@@ -167,6 +167,8 @@ internal sealed class UeiPanel
 
     internal void Tick()
     {
+        // Either way the search lets go of the keyboard: a hidden field must not swallow the game's
+        // keys, and a panel just shown waits for a click on the field.
         if (Input.GetKeyDown(_toggleKey))
         {
             _canvas.SetActive(!_canvas.activeSelf);
@@ -183,7 +185,9 @@ internal sealed class UeiPanel
             UeiInput.CancelWorldDrag(camera);
         }
         _clearFavorites.SetActive(UeiFavorites.Count > 0);
+        // The session may grant or withdraw cheats at any time, so the label is read each frame.
         _cheatLabel.text = UeiI18n.T(CheatEnabled() ? "panel.cheatsOn" : "panel.cheatsOff");
+        // The view and the grid rebuild only when one of their inputs changed.
         IReadOnlyList<UeiEntry> entries = _view.GetEntries(UeiCatalog.Entries, UeiCatalog.Revision, UeiFavorites.Revision, _category, _search.text);
         if (_categoryRevision != UeiCatalog.Revision)
         {
@@ -191,6 +195,7 @@ internal sealed class UeiPanel
             BuildCategories();
         }
         BindTiles(entries);
+        // Details are rebuilt for a new selection, or when the acquisition loader found more routes.
         (string, int) detailsStamp = (_selected == null ? null : _selected.EntryKey, UeiNativeAcquisition.Revision);
         if (detailsStamp != _detailsStamp)
         {
@@ -246,8 +251,10 @@ internal sealed class UeiPanel
 
     private void BindTiles(IReadOnlyList<UeiEntry> entries)
     {
+        // A shorter list (a new search or category) may leave the page past its end.
         _pageCount = Math.Max(1, (entries.Count + _tiles.Count - 1) / _tiles.Count);
         _page = Math.Min(_page, _pageCount - 1);
+        // The tooltips carry acquisition routes, so a loader revision rebinds the tiles too.
         (int, int, string, string, int, int) stamp = (UeiCatalog.Revision, UeiFavorites.Revision, _category, _search.text,
             _page, UeiNativeAcquisition.Revision);
         if (stamp == _gridStamp)
@@ -261,6 +268,7 @@ internal sealed class UeiPanel
             int position = _page * _tiles.Count + index;
             UeiEntry entry = position < entries.Count ? entries[position] : null;
             UeiEntryClickHandler tile = _tiles[index];
+            // The last page's spare tiles are hidden, not destroyed, and are bound again later.
             tile.Bind(entry);
             tile.gameObject.SetActive(entry != null);
             if (entry == null)
@@ -278,11 +286,13 @@ internal sealed class UeiPanel
 
     private void Select(UeiEntry entry)
     {
+        // Without cheats a click only shows the details; with them it also gives or places.
         _selected = entry;
         if (!CheatEnabled())
         {
             return;
         }
+        // An entity needs a point in the world, so the placement takes over; a liquid is never given.
         if (entry.Kind == UeiEntryKind.Entity)
         {
             _placeEntity(entry);
@@ -305,6 +315,7 @@ internal sealed class UeiPanel
     {
         // The switch follows what is shown, and stays off in a session that does not allow cheats.
         _cheatSwitch = !CheatEnabled();
+        // Reading the policy again tells whether the session lets the switch turn on.
         if (_cheatSwitch && !CheatEnabled())
         {
             _cheatSwitch = false;
@@ -323,6 +334,7 @@ internal sealed class UeiPanel
 
     private void ShowDetails()
     {
+        // The details are few and change rarely, so they are built afresh each time.
         foreach (GameObject detail in _detailObjects)
         {
             Object.Destroy(detail);
@@ -343,6 +355,7 @@ internal sealed class UeiPanel
             RectTransform box = Box("Card." + number, _details, 0f, y, 470f, 84f);
             box.gameObject.AddComponent<Image>().color = Tile;
             box.gameObject.AddComponent<UeiTooltipRelay>().Init(card.Title, card.Tooltip);
+            // A building's icon shows where the route happens; without one, the card's text stands in.
             Sprite icon = card.Route.Building != null ? UeiNativeAcquisition.GetBuildingIcon(card.Route.Building.Key) : null;
             if (icon != null)
             {
@@ -361,6 +374,7 @@ internal sealed class UeiPanel
             _detailObjects.Add(box.gameObject);
             y += 88f;
         }
+        // The description's old notes that no found route covers go under their own heading.
         string supplement;
         UeiAcquisitionText.Compose(index, _selected.Kind, _selected.Id, UeiAcquisition.Extract(_selected.Description),
             UeiNativeAcquisition.State, out supplement);
@@ -377,6 +391,7 @@ internal sealed class UeiPanel
         {
             return;
         }
+        // Each recipe that makes or uses the item gets a link; ids compare ignoring case.
         for (int recipeIndex = 0; recipeIndex < Recipes.recipes.Count; recipeIndex++)
         {
             Recipe recipe = Recipes.recipes[recipeIndex];

@@ -24,6 +24,7 @@ public sealed class UeiPlugin : BaseUnityPlugin
         UeiFavorites.Load(_favorites.Value);
         _harmony = new Harmony(Guid);
         _harmony.PatchAll(typeof(UeiPlugin).Assembly);
+        // The runtime outlives scene loads; the plug-in's object belongs to the loader.
         _runtime = new GameObject("UEI.Runtime");
         DontDestroyOnLoad(_runtime);
         _runtime.AddComponent<UeiRuntime>().Init(toggleKey.Value);
@@ -32,6 +33,7 @@ public sealed class UeiPlugin : BaseUnityPlugin
 
     private void OnDestroy()
     {
+        // Only this plug-in's own patches are removed; another mod's on the same methods stay.
         _harmony?.UnpatchAll(Guid);
         Destroy(_runtime);
         UeiMissingIcon.Release();

@@ -36,6 +36,8 @@ internal static class UeiResourceIndex
             {
                 continue;
             }
+            // The container: a count, then pairs of a path and a pointer (a file index into the
+            // externals, 0 for this file, and the object's path id).
             Reader data = managers.At(manager.Start);
             int count = data.Int();
             for (int i = 0; i < count; i++)
@@ -90,6 +92,8 @@ internal static class UeiResourceIndex
         {
             var file = new SerializedFile { _bytes = File.ReadAllBytes(path) };
             // The header is always big-endian; the version decides its length.
+            // Metadata size and file size, then the version, the data offset, and the byte order of
+            // the rest with three reserved bytes.
             var header = new Reader(file._bytes, 0, true);
             header.Int();
             header.Int();
@@ -100,6 +104,8 @@ internal static class UeiResourceIndex
             {
                 throw new InvalidDataException("Unsupported serialized file version " + version + ".");
             }
+            // From 22 the sizes and the data offset are repeated as 64-bit values, so that large
+            // files fit; only that offset counts then.
             if (version >= 22)
             {
                 header.Int();
@@ -108,6 +114,7 @@ internal static class UeiResourceIndex
                 header.Long();
             }
 
+            // The engine version string and the target platform come before the type-tree flag.
             var meta = new Reader(file._bytes, header.Position, file._bigEndian);
             meta.CString();
             meta.Int();
@@ -116,11 +123,14 @@ internal static class UeiResourceIndex
             int typeCount = meta.Int();
             for (int i = 0; i < typeCount; i++)
             {
+                // The stripped flag and script index, then a type hash; a script (class 114) also
+                // carries its script's hash.
                 int classId = meta.Int();
                 meta.Bytes(3);
                 meta.Bytes(classId == 114 ? 32 : 16);
                 if (typeTree)
                 {
+                    // Nodes grew by a reference-type hash in 19; 21 added a list of dependencies.
                     int nodes = meta.Int();
                     int strings = meta.Int();
                     meta.Bytes(nodes * (version >= 19 ? 32 : 24) + strings);
@@ -135,12 +145,14 @@ internal static class UeiResourceIndex
             for (int i = 0; i < objectCount; i++)
             {
                 meta.Align();
+                // Path id, start from the data offset (64-bit from 22), size, and type index.
                 long pathId = meta.Long();
                 long start = version >= 22 ? meta.Long() : (uint)meta.Int();
                 meta.Int();
                 int typeIndex = meta.Int();
                 file.Objects[pathId] = new ObjectInfo { Start = dataOffset + start, ClassId = classIds[typeIndex] };
             }
+            // Script references (a file index and an aligned local id) are only skipped.
             int scriptCount = meta.Int();
             for (int i = 0; i < scriptCount; i++)
             {
@@ -151,6 +163,7 @@ internal static class UeiResourceIndex
             int externalCount = meta.Int();
             for (int i = 0; i < externalCount; i++)
             {
+                // An unused asset path, the file's GUID and type, then its path.
                 meta.CString();
                 meta.Bytes(20);
                 file.Externals.Add(meta.CString());

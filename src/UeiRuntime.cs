@@ -59,8 +59,10 @@ internal sealed class UeiRuntime : MonoBehaviour
 
     private void Update()
     {
+        // The loader loads one resource at a time, so the catalog stays usable while it runs.
         UeiNativeAcquisition.Tick();
         _panel.Tick();
+        // The preview follows the placement, which the game's input patch ticked this frame.
         if (_placement.IsActive && _placement.HasPosition)
         {
             _ghost.Show(_placement.Entry.Id, _placement.Position, _placement.CanPlace);

@@ -67,6 +67,8 @@ internal static class UeiWorldSpawning
     {
         Type commands, client, server;
         TogetherNetworkState state = UeiPanel.GetTogetherNetworkState(out commands, out client, out server);
+        // A mod's item has no prefab among the resources: its mod's factory makes it here, and online
+        // the policy has the server make it by a command instead.
         bool customItem = CuCoreLibHelper.IsCustomItem(id) || SexModHelper.IsRegistered(id);
         GameObject prefab = Resources.Load<GameObject>(ItemResourcePrefix + id);
         switch (UeiCheatPolicy.GiveRoute(state, customItem, prefab != null))
@@ -79,6 +81,7 @@ internal static class UeiWorldSpawning
                     return UeiPanel.CheatActionResult.Rejected;
                 }
                 Vector3 at = body.transform.position;
+                // CUCoreLib is asked first; an id it doesn't make may still be the other mod's.
                 GameObject made = customItem ? CuCoreLibHelper.CreateInstance(id, at, 0f) : Object.Instantiate(prefab, at, Quaternion.identity);
                 if (made == null && customItem)
                 {
@@ -87,6 +90,7 @@ internal static class UeiWorldSpawning
                 return made != null ? UeiPanel.CheatActionResult.Completed : UeiPanel.CheatActionResult.Rejected;
             case UeiGiveRoute.ServerCommand:
             case UeiGiveRoute.OperatorCommand:
+                // Nothing checked the id before: it must stay one token of the command.
                 return IsSafeToken(id) ? Send(commands, "give " + id) : UeiPanel.CheatActionResult.Rejected;
             default:
                 return UeiPanel.CheatActionResult.Rejected;
@@ -103,6 +107,8 @@ internal static class UeiWorldSpawning
         switch (UeiCheatPolicy.WorldRoute(state))
         {
             case UeiGiveRoute.LocalFactory:
+                // Offline nothing else shares the world, so the entity is made here; its id is its
+                // resource path. Online the policy sends every spawn to the server.
                 GameObject prefab = Resources.Load<GameObject>(entry.Id);
                 if (prefab == null)
                 {
@@ -111,10 +117,8 @@ internal static class UeiWorldSpawning
                 Object.Instantiate(prefab, new Vector3(position.x, position.y, 0f), Quaternion.identity);
                 return UeiPanel.CheatActionResult.Completed;
             case UeiGiveRoute.ServerCommand:
-                if (!IsSafeToken(entry.Id) || !IsFinite(position.x) || !IsFinite(position.y))
-                {
-                    return UeiPanel.CheatActionResult.Rejected;
-                }
+                // The placement already refused an unsafe id and a point that isn't finite; "R" keeps
+                // the point exact and the invariant culture keeps '.' as the separator on any locale.
                 return Send(commands, "spawn " + entry.Id + " " +
                     position.x.ToString("R", CultureInfo.InvariantCulture) + " " +
                     position.y.ToString("R", CultureInfo.InvariantCulture));

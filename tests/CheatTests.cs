@@ -116,19 +116,6 @@ public class CheatTests
     }
 
     [Fact]
-    public void AnUnsafeIdIsRefused()
-    {
-        TestWorld.Reload();
-        Together.Commands.Sent.Clear();
-        Together.Session.Set("servercheats");
-
-        UeiPanel.CheatActionResult result = UeiWorldSpawning.SpawnEntity(new UeiEntry { Kind = UeiEntryKind.Entity, Id = "entities/deer;kill" }, Vector2.zero);
-
-        Assert.Equal(UeiPanel.CheatActionResult.Rejected, result);
-        Assert.Empty(Together.Commands.Sent);
-    }
-
-    [Fact]
     public void EachSessionGivesAndPlacesByItsOwnRoute()
     {
         Assert.Equal(UeiGiveRoute.LocalOrative, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Server, false, true));

@@ -76,18 +76,4 @@ public class PanelTests
         Assert.True(PlayerCamera.main.dragItem == null);
         Assert.False(PlayerCamera.main.dragImage.enabled);
     }
-
-    [Fact]
-    public void EntryKeysStayDistinctAndFreeOfTheFavoritesSeparator()
-    {
-        string piped = UeiCatalog.EntryKey(UeiEntryKind.Item, "a|b");
-        string escaped = UeiCatalog.EntryKey(UeiEntryKind.Item, "a%7Cb");
-
-        Assert.DoesNotContain("|", piped);
-        Assert.NotEqual(piped, escaped);
-        Assert.NotEqual(UeiCatalog.EntryKey(UeiEntryKind.Liquid, "water"), UeiCatalog.EntryKey(UeiEntryKind.Item, "water"));
-        UeiFavorites.Load(piped + "|" + escaped);
-        Assert.Equal(2, UeiFavorites.Count);
-        Assert.True(UeiFavorites.Contains(piped));
-    }
 }

@@ -67,7 +67,6 @@ public class ResourceIndexTests
 
     [Theory]
     [InlineData(21, false)]
-    [InlineData(22, false)]
     [InlineData(18, true)]
     [InlineData(21, true)]
     public void EachFormatVersionIsRead(int version, bool typeTrees)

@@ -112,7 +112,7 @@ public static class Program
         Console.WriteLine("frame " + Time.frameCount);
         foreach (GameObject root in PlayerLoop.Roots.Where(r => r.name == "UEI.Runtime"))
         {
-            Console.WriteLine("catalog: " + (root.transform.GetChild(0).gameObject.activeSelf ? "shown" : "hidden (F2 shows it)"));
+            Console.WriteLine("catalog: " + (root.transform.GetChild(0).gameObject.activeSelf ? "shown" : "hidden"));
             foreach (Transform child in root.GetComponentsInChildren<Transform>())
             {
                 PrintUi(child);

@@ -18,12 +18,10 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
-            this.Version = Version;
         }
 
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
     }
 
     /// <summary>Where the loader keeps its files; the host sets the folder.</summary>
@@ -58,7 +56,6 @@ namespace BepInEx.Logging
 
         public void LogInfo(object data) => Log("Info", data);
         public void LogWarning(object data) => Log("Warning", data);
-        public void LogError(object data) => Log("Error", data);
 
         private void Log(string level, object data)
         {

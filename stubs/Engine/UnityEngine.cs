@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -35,10 +35,8 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => o != null;
         public override bool Equals(object other) => other is Object o ? this == o : other is null && this == null;
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
 
         public static void Destroy(Object obj)
         {
@@ -51,17 +49,6 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target) { }
 
         internal virtual void OnDestroyed() => _destroyed = true;
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            if (original is GameObject gameObject)
-            {
-                return (T)(Object)gameObject.CloneHierarchy();
-            }
-            var copy = (T)original.MemberwiseClone();
-            copy.name = original.name + "(Clone)";
-            return copy;
-        }
 
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
@@ -305,11 +292,7 @@ namespace UnityEngine
             return copy;
         }
 
-        public Transform parent
-        {
-            get => ParentBacking;
-            set => SetParent(value);
-        }
+        public Transform parent => ParentBacking;
 
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
@@ -625,13 +608,13 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { RGBA32 = 4 }
-    public enum FilterMode { Point, Bilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum FilterMode { Point }
+    public enum TextureWrapMode { Clamp }
     public enum SpriteMeshType { FullRect, Tight }
     public enum SpriteDrawMode { Simple, Sliced, Tiled }
     public enum SpriteTileMode { Continuous, Adaptive }
     public enum SpriteSortPoint { Center, Pivot }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
+    public enum SpriteMaskInteraction { None }
 
     public sealed class Texture2D : Object
     {
@@ -711,10 +694,9 @@ namespace UnityEngine
     {
         public int id { get; set; }
         public int value { get; set; }
-        public string name { get; set; }
 
         /// <summary>Set by the host; Unity reads them from the project settings.</summary>
-        public static SortingLayer[] layers { get; set; } = { new SortingLayer { id = 0, value = 0, name = "Default" } };
+        public static SortingLayer[] layers { get; set; } = { new SortingLayer { id = 0, value = 0 } };
     }
 
     public struct Vector2
@@ -724,9 +706,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static Vector2 zero => new Vector2(0f, 0f);
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static bool operator ==(Vector2 a, Vector2 b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);

@@ -47,7 +47,7 @@ namespace UnityEngine
             rect.ScreenRect.Contains(screenPoint);
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class Canvas : Behaviour
     {
@@ -71,7 +71,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left, Right }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
@@ -85,7 +85,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module { get; set; }
-        public int depth { get; set; }
     }
 
     public static class ExecuteEvents
@@ -166,7 +165,7 @@ namespace UnityEngine.EventSystems
                     Graphic graphic = graphics[index];
                     if (graphic.raycastTarget && graphic.enabled && graphic.rectTransform.ScreenRect.Contains(eventData.position))
                     {
-                        raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject, module = raycaster, depth = index });
+                        raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject, module = raycaster });
                     }
                 }
             }
@@ -277,7 +276,7 @@ namespace TMPro
 {
     using UnityEngine;
 
-    public enum TextAlignmentOptions { TopLeft, Center }
+    public enum TextAlignmentOptions { Center }
 
     public class TMP_Text : Graphic
     {
@@ -316,8 +315,6 @@ namespace TMPro
                 onValueChanged.Invoke(_text);
             }
         }
-
-        public void ActivateInputField() => EventSystem.current?.SetSelectedGameObject(gameObject);
 
         public void DeactivateInputField()
         {
