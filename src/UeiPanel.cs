@@ -375,9 +375,8 @@ internal sealed class UeiPanel
             y += 88f;
         }
         // The description's old notes that no found route covers go under their own heading.
-        string supplement;
-        UeiAcquisitionText.Compose(index, _selected.Kind, _selected.Id, UeiAcquisition.Extract(_selected.Description),
-            UeiNativeAcquisition.State, out supplement);
+        string supplement = UeiAcquisitionSupplement.Filter(index, _selected.Kind, _selected.Id,
+            UeiAcquisition.Extract(_selected.Description));
         if (!string.IsNullOrWhiteSpace(supplement))
         {
             y = DetailText("Details.Supplement", UeiI18n.T("acquisition.supplement") + "\n" + supplement, y, 60f);

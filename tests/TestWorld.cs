@@ -51,8 +51,7 @@ internal static class TestWorld
     {
         foreach (string line in actions.Split('\n'))
         {
-            string[] words = line.Trim().Split(' ', 2);
-            Program.Run(words[0], words.Length > 1 ? words[1] : string.Empty);
+            Program.Run(line);
         }
     }
 

@@ -22,11 +22,9 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            string[] words = line.Trim().Split(' ', 2);
-            string argument = words.Length > 1 ? words[1] : string.Empty;
             try
             {
-                Run(words[0], argument);
+                Run(line);
             }
             catch (Exception ex)
             {
@@ -35,9 +33,12 @@ public static class Program
         }
     }
 
-    /// <summary>Runs one action of a user, as read from a line.</summary>
-    public static void Run(string action, string argument)
+    /// <summary>Runs one action of a user, as read from a line: the action's name, then its argument.</summary>
+    public static void Run(string line)
     {
+        string[] words = line.Trim().Split(' ', 2);
+        string action = words[0];
+        string argument = words.Length > 1 ? words[1] : string.Empty;
         switch (action)
         {
             case "":

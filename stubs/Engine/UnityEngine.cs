@@ -50,11 +50,8 @@ namespace UnityEngine
 
         internal virtual void OnDestroyed() => _destroyed = true;
 
-        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
-        {
-            GameObject copy = original.CloneHierarchy(position, rotation);
-            return copy;
-        }
+        public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) =>
+            original.CloneHierarchy(position, rotation);
     }
 
     public sealed class GameObject : Object
@@ -188,7 +185,7 @@ namespace UnityEngine
 
         /// <summary>Copies this object and its children with their components; references between
         /// objects of the hierarchy are pointed at the copies, as Unity does.</summary>
-        internal GameObject CloneHierarchy(Vector3? position = null, Quaternion? rotation = null)
+        internal GameObject CloneHierarchy(Vector3 position, Quaternion rotation)
         {
             var map = new Dictionary<Object, Object>();
             GameObject copy = CloneInto(map, null);
@@ -206,11 +203,8 @@ namespace UnityEngine
                     }
                 }
             }
-            if (position.HasValue)
-            {
-                copy.transform.position = position.Value;
-                copy.transform.localRotation = rotation.Value;
-            }
+            copy.transform.position = position;
+            copy.transform.localRotation = rotation;
             foreach (MonoBehaviour behaviour in copy.EnabledBehaviours())
             {
                 behaviour.Activate();
