@@ -181,8 +181,9 @@ sealed class UeiAcquisitionCard
         List<UeiAcquisitionCard> cards, UeiAcquisitionRoute route,
         UeiAcquisitionItem viaContainer = null, double liquidAmount = 0d)
     {
-        // A filled-container route carries its own amount, which overrides the passed one.
-        if (route.Kind == UeiAcquisitionRouteKind.FilledContainer)
+        // A direct filled-container route carries its own amount. A route reached through a
+        // container keeps the amount of liquid in that container.
+        if (viaContainer == null && route.Kind == UeiAcquisitionRouteKind.FilledContainer)
             liquidAmount = route.Amount;
 
         bool canMerge;
