@@ -44,9 +44,9 @@ internal static class UeiCheatPolicy
             case TogetherNetworkState.Server:
                 // Online, resource items are always given locally; only custom items need a
                 // command.
-                return customItem ? UeiGiveRoute.ServerCommand : UeiGiveRoute.LocalOrative;
+                return customItem ? UeiGiveRoute.ServerCommand : UeiGiveRoute.LocalOnline;
             case TogetherNetworkState.Client:
-                return customItem ? UeiGiveRoute.OperatorCommand : UeiGiveRoute.LocalOrative;
+                return customItem ? UeiGiveRoute.OperatorCommand : UeiGiveRoute.LocalOnline;
             case TogetherNetworkState.NotInstalled:
             case TogetherNetworkState.Offline:
                 return UeiGiveRoute.LocalFactory;

@@ -10,7 +10,7 @@ internal enum UeiGiveRoute
     /// <summary>Made here by the item's factory or prefab.</summary>
     LocalFactory,
     /// <summary>Online, a resource item is still made here.</summary>
-    LocalOrative,
+    LocalOnline,
     /// <summary>The server runs the command itself.</summary>
     ServerCommand,
     /// <summary>A client asks the server as an operator.</summary>
@@ -74,7 +74,7 @@ internal static class UeiWorldSpawning
         switch (UeiCheatPolicy.GiveRoute(state, customItem, prefab != null))
         {
             case UeiGiveRoute.LocalFactory:
-            case UeiGiveRoute.LocalOrative:
+            case UeiGiveRoute.LocalOnline:
                 Body body = PlayerCamera.main != null ? PlayerCamera.main.body : null;
                 if (body == null)
                 {

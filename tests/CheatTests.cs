@@ -118,7 +118,7 @@ public class CheatTests
     [Fact]
     public void EachSessionGivesAndPlacesByItsOwnRoute()
     {
-        Assert.Equal(UeiGiveRoute.LocalOrative, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Server, false, true));
+        Assert.Equal(UeiGiveRoute.LocalOnline, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Server, false, true));
         Assert.Equal(UeiGiveRoute.ServerCommand, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Server, true, true));
         Assert.Equal(UeiGiveRoute.Unavailable, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Offline, false, false));
         Assert.Equal(UeiGiveRoute.Unavailable, UeiCheatPolicy.GiveRoute(TogetherNetworkState.Unknown, true, true));
