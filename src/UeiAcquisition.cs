@@ -101,7 +101,7 @@ static class UeiAcquisition
             // new label.
             bool opensParenthetical = opening >= 0 && opening < labelIndex &&
                 (closing < 0 || closing > labelIndex);
-            bool paranthetical = labelIndex >= 0 && !opensParenthetical;
+            bool newLabel = labelIndex >= 0 && !opensParenthetical;
             bool requirementLabel = label == "制作" || label == "製作" ||
                 label.StartsWith("制作(", StringComparison.Ordinal) ||
                 label.StartsWith("制作（", StringComparison.Ordinal) ||
@@ -114,7 +114,7 @@ static class UeiAcquisition
             // unless it is a 制作 requirement under a 制作 label.
             if ((labelColorDepth > 0 && lineStartDepth < labelColorDepth) ||
                 (sourceBodySeen && !decoratedBodyLine) ||
-                (paranthetical && !(capturing && requirementLabel))) {
+                (newLabel && !(capturing && requirementLabel))) {
                 acquisitionBranch = false;
                 continue;
             }

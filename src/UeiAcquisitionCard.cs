@@ -226,11 +226,11 @@ sealed class UeiAcquisitionCard
             && (route.Container == null || !string.IsNullOrWhiteSpace(route.Container.Id))
             && (viaContainer == null || !string.IsNullOrWhiteSpace(viaContainer.Id));
         // Mergeable routes group by lower-cased id. Others fall back to the building's own Key.
-        var building_key = building == null ? string.Empty :
+        var buildingKey = building == null ? string.Empty :
             (canMerge ? "id:" + NormalizeId(building.Id) : "prefab:" + building.Key);
         // "R" formatting keeps distinct doubles distinct in the key. KeyPart length prefixes stop
         // ids containing ':' from shifting fields.
-        return route.Kind + ":" + KeyPart(building_key)
+        return route.Kind + ":" + KeyPart(buildingKey)
             + ":" + (building != null && building.Animal ? "1" : "0")
             + ":" + KeyPart(NormalizeId(route.Container?.Id)) + ":"
             + (route.ProbabilityKnown ? "1" : "0") + ":"

@@ -60,11 +60,11 @@ internal sealed class UeiAcquisitionIndex
         {
             // Amounts of the same liquid in one container are summed, so 0.5 + 0.25 gives one
             // route of 0.75. NaN amounts fail the > 0 test and are left out.
-            var add = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+            var amounts = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
             foreach (var content in container.Contents)
                 if (!string.IsNullOrEmpty(content.Id) && known.Contains(content.Id) && content.Amount > 0 && !double.IsInfinity(content.Amount))
-                    add[content.Id] = (add.TryGetValue(content.Id, out var current) ? current : 0) + content.Amount;
-            foreach (var entry in add) index.Add(UeiEntryKind.Liquid, entry.Key, new UeiAcquisitionRoute(UeiAcquisitionRouteKind.FilledContainer, null, container, 1, 1, 1, 1, true, entry.Value));
+                    amounts[content.Id] = (amounts.TryGetValue(content.Id, out var current) ? current : 0) + content.Amount;
+            foreach (var entry in amounts) index.Add(UeiEntryKind.Liquid, entry.Key, new UeiAcquisitionRoute(UeiAcquisitionRouteKind.FilledContainer, null, container, 1, 1, 1, 1, true, entry.Value));
         }
         // Kind is compared as decimal text, not as a number, so "10" would sort before "2". Within
         // one kind, routes sort by building key, else by container id.
@@ -104,7 +104,7 @@ internal sealed class UeiAcquisitionIndex
     {
         // No pool route is made without positive draws and at least one category.
         if (building.RandomDraws <= 0 || building.Categories.Count == 0) return;
-        var selectedCategory = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+        var chances = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
         var known = true;
         foreach (var category in building.Categories)
         {
@@ -118,15 +118,15 @@ internal sealed class UeiAcquisitionIndex
             {
                 if (string.IsNullOrEmpty(id) || !snapshot.Items.ContainsKey(id)) { known = false; continue; }
                 // Repeated ids, within or across categories, add their shares together.
-                selectedCategory[id] = selectedCategory.TryGetValue(id, out var current) ? current + each : each;
+                chances[id] = chances.TryGetValue(id, out var current) ? current + each : each;
             }
         }
-        foreach (var selected in selectedCategory)
+        foreach (var selected in chances)
         {
             // The value passed is the chance that a single draw picks this item, capped at 1. Pool
             // conditions are fixed at 1.
-            var atLeastOnce = Math.Min(1, selected.Value);
-            Add(UeiEntryKind.Item, selected.Key, new UeiAcquisitionRoute(UeiAcquisitionRouteKind.RandomPool, building, null, atLeastOnce, building.RandomDraws, 1, 1, known, 0));
+            var perDraw = Math.Min(1, selected.Value);
+            Add(UeiEntryKind.Item, selected.Key, new UeiAcquisitionRoute(UeiAcquisitionRouteKind.RandomPool, building, null, perDraw, building.RandomDraws, 1, 1, known, 0));
         }
     }
 

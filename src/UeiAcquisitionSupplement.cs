@@ -31,8 +31,8 @@ internal static class UeiAcquisitionSupplement
         {
             AddRoute(covered, route);
             if (route.Kind == UeiAcquisitionRouteKind.FilledContainer && route.Container != null)
-                foreach (var container in index.Get(UeiEntryKind.Item, route.Container.Id))
-                    AddRoute(covered, container);
+                foreach (var containerRoute in index.Get(UeiEntryKind.Item, route.Container.Id))
+                    AddRoute(covered, containerRoute);
         }
         // With nothing covered, or notes that cannot be split cleanly, the notes come back
         // unchanged.
@@ -45,21 +45,21 @@ internal static class UeiAcquisitionSupplement
         PreserveConditionContext(parts, match, remove);
         var changed = false;
         var text = new StringBuilder();
-        var first = -1;
+        var lastKept = -1;
         for (var i = 0; i < parts.Count; i++)
         {
             if (remove[i]) { changed = true; continue; }
-            if (first >= 0)
+            if (lastKept >= 0)
             {
                 // When the removed clauses spanned a line break, the first line break found is
                 // used instead of this clause's own separator, so lines do not merge.
                 var separator = parts[i].SeparatorBefore;
-                for (var line = first + 1; line <= i; line++)
+                for (var line = lastKept + 1; line <= i; line++)
                     if (parts[line].Line != parts[line - 1].Line) { separator = parts[line].SeparatorBefore; break; }
                 text.Append(separator);
             }
             text.Append(parts[i].Text);
-            first = i;
+            lastKept = i;
         }
         // The original string comes back when nothing was removed.
         return changed ? text.ToString() : annotation;
@@ -157,8 +157,8 @@ internal static class UeiAcquisitionSupplement
             // A closer that does not match the innermost open pair, or appears with none open,
             // makes the notes unsplittable.
             if (c is ')' or ']' or '}' or '’' or '”' or '〉' or '》' or '」' or '』' or '】' or '）') return false;
-            var sentence = pairs.Count == 0 && c is '\n' or '\r' or '\u2028' or '\u2029';
-            if (pairs.Count > 0 || (!sentence && c != '/' && c != '／' && c != '、')) continue;
+            var lineBreak = pairs.Count == 0 && c is '\n' or '\r' or '\u2028' or '\u2029';
+            if (pairs.Count > 0 || (!lineBreak && c != '/' && c != '／' && c != '、')) continue;
             var text = annotation.Substring(start, i - start).Trim();
             if (text.Length == 0) return false;
             parts.Add(new Part(text, separator, line));
@@ -169,7 +169,7 @@ internal static class UeiAcquisitionSupplement
                 i++;
             }
             // CRLF is a single text line and must not be counted as two source lines.
-            if (sentence) line++;
+            if (lineBreak) line++;
             start = i + 1;
         }
         if (pairs.Count > 0) return false;

@@ -21,7 +21,7 @@ internal static class UeiAcquisitionText
             // A filled container is followed by the container item's own routes, indented with an
             // arrow, so the reader sees where to get the container. Empty texts get no bare arrow.
             if (route.Kind == UeiAcquisitionRouteKind.FilledContainer && route.Container != null)
-                foreach (var drop in index.Get(UeiEntryKind.Item, route.Container.Id)) { var line = Format(drop); if (!string.IsNullOrWhiteSpace(line)) Append(text, "  → " + line); }
+                foreach (var containerRoute in index.Get(UeiEntryKind.Item, route.Container.Id)) { var line = Format(containerRoute); if (!string.IsNullOrWhiteSpace(line)) Append(text, "  → " + line); }
         }
         // Leftover old notes go under their own heading, after all computed routes.
         if (!string.IsNullOrWhiteSpace(supplement)) { Append(text, UeiI18n.T("acquisition.supplement")); Append(text, supplement); }
