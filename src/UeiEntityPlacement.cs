@@ -142,7 +142,7 @@ internal sealed class UeiEntityPlacement
             if (inventory != KeyCode.None && inventory != KeyCode.Mouse0 && Input.GetKeyDown(inventory))
             {
                 Cancel("placement.cancelled");
-                if ((int)inventory >= (int)KeyCode.Mouse2 && (int)inventory <= (int)KeyCode.Mouse6)
+                if (inventory >= KeyCode.Mouse2 && inventory <= KeyCode.Mouse6)
                 {
                     camera.radialOpen = true;
                 }

@@ -47,7 +47,7 @@ internal static class UeiNativeAcquisition
     public static UeiAcquisitionLoadState State { get; private set; } = UeiAcquisitionLoadState.Loading;
     public static UeiAcquisitionIndex Index => Cache.Current;
 
-    public static UnityEngine.Sprite GetBuildingIcon(string key)
+    public static Sprite GetBuildingIcon(string key)
     {
         return BuildingIcons.TryGetValue(key, out Sprite sprite) ? sprite : null;
     }

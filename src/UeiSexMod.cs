@@ -190,7 +190,7 @@ internal static class CuCoreLibHelper
             // Invoke writes out parameters back into this array, so the sprite is read from index
             // 1 after the call.
             object[] arguments = new object[] { itemId, null };
-            object result = _tryGetIcon?.Invoke(null, arguments);
+            object result = _tryGetIcon.Invoke(null, arguments);
             return result is bool success && success ? arguments[1] as Sprite : null;
         }
         catch
@@ -214,7 +214,7 @@ internal static class CuCoreLibHelper
 
         try
         {
-            object result = _tryGetCustomInfo?.Invoke(null, new object[] { itemId, null });
+            object result = _tryGetCustomInfo.Invoke(null, new object[] { itemId, null });
             return result is bool success && success;
         }
         catch
@@ -261,23 +261,23 @@ internal static class CuCoreLibHelper
             return string.Empty;
         }
 
-        ItemInfo name;
+        ItemInfo nameInfo;
         // The key is first tried as an item id itself, giving that item's full name.
-        if (IsCustomItem(localeKey) && TryGetItemInfo(localeKey, out name))
+        if (IsCustomItem(localeKey) && TryGetItemInfo(localeKey, out nameInfo))
         {
-            return name.fullName ?? string.Empty;
+            return nameInfo.fullName ?? string.Empty;
         }
 
-        ItemInfo description;
+        ItemInfo descriptionInfo;
         // A key ending in "dsc" names the description of the item without that suffix: "axedsc"
         // reads the description of item "axe".
         if (
             localeKey.EndsWith("dsc", StringComparison.Ordinal)
             && IsCustomItem(localeKey.Substring(0, localeKey.Length - 3))
-            && TryGetItemInfo(localeKey.Substring(0, localeKey.Length - 3), out description)
+            && TryGetItemInfo(localeKey.Substring(0, localeKey.Length - 3), out descriptionInfo)
         )
         {
-            return description.description ?? string.Empty;
+            return descriptionInfo.description ?? string.Empty;
         }
 
         return string.Empty;
@@ -413,7 +413,7 @@ internal static class SexModHelper
         }
         try
         {
-            object result = _isRegistered?.Invoke(null, new object[] { itemId });
+            object result = _isRegistered.Invoke(null, new object[] { itemId });
             return result is bool value && value;
         }
         catch
@@ -435,7 +435,7 @@ internal static class SexModHelper
         }
         try
         {
-            return _getIcon?.Invoke(null, new object[] { itemId }) as Sprite;
+            return _getIcon.Invoke(null, new object[] { itemId }) as Sprite;
         }
         catch
         {
